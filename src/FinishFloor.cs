@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.AI;
 using Unity.Netcode;
 using GameNetcodeStuff;
-using Random = UnityEngine.Random;
 using BepInEx;
 using BepInEx.Bootstrap;
 using HarmonyLib;

@@ -12,7 +12,6 @@ using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.Rendering.HighDefinition;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 
 namespace PlatformZero
 {

@@ -105,7 +105,7 @@ public sealed partial class Station : MonoBehaviour
         }
     }
 
-    private void Ring(float x, float y, float z, float radius, Material material, int tilt)
+    private void Ring(float x, float y, float z, float radius, Material material, int tilt = 0)
     {
         for (int i = 0; i < PassageClose; i++)
         {

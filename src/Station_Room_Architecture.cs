@@ -54,7 +54,7 @@ namespace PlatformZero {
       // less would get a zero or negative size.
       Box("Doorway lintel",W(cx,(room.Height+3.6f)/2,cz),new Vector3(vertical?.4f:4,room.Height-3.6f,vertical?4:.4f),concrete,true);
     }
-    void Bench(float x,float z,float yaw){
+    void Bench(float x,float z,float yaw=0){
       var bench=Box("Empty bench",W(x,.55f,z),new Vector3(2.5f,.16f,.65f),rust,true);bench.transform.rotation=Quaternion.Euler(0,yaw,0);
       var back=Box("Bench back",bench.transform.position+bench.transform.forward*.27f+Vector3.up*.5f,new Vector3(2.5f,.85f,.12f),dark,true);back.transform.rotation=bench.transform.rotation;
       for(int side=-1;side<=1;side+=2)Box("Bench leg",bench.transform.position+bench.transform.right*side*.9f-Vector3.up*.3f,new Vector3(.1f,.6f,.4f),dark,true);
