@@ -159,9 +159,9 @@ public sealed class RoundManager : NetworkBehaviour {
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void GenerateNewFloor() { Console.WriteLine("[Game] generating a new floor"); }
     [MethodImpl(MethodImplOptions.NoInlining)]
-    void FinishGeneratingLevel() { Console.WriteLine("[Game] level generated"); }
+    public void FinishGeneratingLevel() { Console.WriteLine("[Game] level generated"); }
     [MethodImpl(MethodImplOptions.NoInlining)]
-    void GeneratedFloorPostProcessing() { Console.WriteLine("[Game] floor post-processing"); }
+    public void GeneratedFloorPostProcessing() { Console.WriteLine("[Game] floor post-processing"); }
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void SetLevelObjectVariables() { Console.WriteLine("[Game] level object variables set"); }
     [MethodImpl(MethodImplOptions.NoInlining)]
