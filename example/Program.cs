@@ -82,24 +82,29 @@ round.SpawnMapObjects();
 Console.WriteLine("[Example] main entrance inside: " + round.FindMainEntrancePosition(true, false));
 Frame.Step();
 
-// The local player walks to the station's controls and presses each one.
-void Press(string control) {
-    var trigger = UnityEngine.Object.FindObjectsOfType<InteractTrigger>().First(t => t.name.StartsWith(control));
+// The local player walks to the station's controls and presses each one; the station's signs show
+// what each press did.
+string Sign(string start) => UnityEngine.Object.FindObjectsOfType<TextMeshPro>().First(t => t.text.StartsWith(start)).text.Replace("\n", " / ");
+void Press(string control, string sign = null) {
+    var trigger = UnityEngine.Object.FindObjectsOfType<InteractTrigger>().Last(t => t.name.StartsWith(control));
     player.transform.position = trigger.transform.position + Vector3.up * 0.5f;
     player.isInsideFactory = true;
     Console.WriteLine("[Example] pressing " + trigger.name);
     trigger.Interact(player.transform);
     for (int i = 0; i < 30; i++) Frame.Step(0.1f);
+    if (sign != null) Console.WriteLine("[Example] sign: " + Sign(sign));
 }
-Press("Return Service callbox");
-Press("Old ticket punch");
+Press("Return Service callbox", "RETURN SERVICE");
+Press("Old ticket punch", "RETURN SERVICE");
 Press("Transit bulkhead");
-Press("Inspection request button");
+Press("Inspection request button", "RESETTING");
 for (int i = 0; i < 150; i++) Frame.Step(0.1f);
 
-// Some minutes inside the station, so that the server's events come.
+// Some minutes inside the station, so that the server's events come; the departure board shows them.
 player.transform.position = round.FindMainEntrancePosition(true, false);
-for (int i = 0; i < 2400; i++) Frame.Step(0.1f);
+var board = UnityEngine.Object.FindObjectsOfType<TextMeshPro>().First(t => t.text.StartsWith("PLATFORM 0\n"));
+for (int i = 0, shown = 0; i < 2400; i++, Frame.Step(0.1f))
+    if (board.text.GetHashCode() != shown) { shown = board.text.GetHashCode(); Console.WriteLine("[Example] departure board at " + Time.time.ToString("F0") + " s: " + board.text.Replace("\n", " / ")); }
 
 // The player leaves through a genuine exit, and the next floor tears the station down.
 Press("Genuine exit 0");
