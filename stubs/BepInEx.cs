@@ -15,14 +15,12 @@ namespace BepInEx {
 public sealed class BepInPlugin : Attribute {
     public string GUID { get; }
     public string Name { get; }
-    public string Version { get; }
-    public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; this.Version = Version; }
+    public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; }
 }
 
 [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 public sealed class BepInDependency : Attribute {
-    public string DependencyGUID { get; }
-    public BepInDependency(string DependencyGUID, string MinimumDependencyVersion) { this.DependencyGUID = DependencyGUID; }
+    public BepInDependency(string DependencyGUID, string MinimumDependencyVersion) { }
 }
 
 public abstract class BaseUnityPlugin : MonoBehaviour {
@@ -71,9 +69,8 @@ public sealed class AcceptableValueRange<T> : AcceptableValueBase where T : ICom
 }
 
 public sealed class ConfigDescription {
-    public string Description { get; }
     public AcceptableValueBase AcceptableValues { get; }
-    public ConfigDescription(string description, AcceptableValueBase acceptableValues = null) { Description = description; AcceptableValues = acceptableValues; }
+    public ConfigDescription(string description, AcceptableValueBase acceptableValues = null) { AcceptableValues = acceptableValues; }
 }
 
 public sealed class ConfigEntry<T> {
