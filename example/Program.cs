@@ -111,4 +111,4 @@ Press("Genuine exit 0");
 Console.WriteLine("[Example] player outside: " + !player.isInsideFactory + " at " + player.transform.position);
 ship.inShipPhase = true;
 round.GenerateNewFloor();
-Console.WriteLine("[Example] main entrance inside after tear-down: " + round.FindMainEntrancePosition(true, false));
+Console.WriteLine("[Example] station torn down: " + (UnityEngine.Object.FindObjectOfType<PlatformZero.Station>() == null) + "; main entrance inside back at " + round.FindMainEntrancePosition(true, false));

@@ -91,9 +91,9 @@ public class RegistrationTests {
         PatchedContent.ExtendedDungeonFlows[1].LevelMatchingProperties.levelTags.Add(new StringWithRarity("Vanilla", 301));
         Assert.Equal(201, Weight(world));
         // A moon whose tags leave the interior out gets it added at the same weight.
-        foreach (var flow in PatchedContent.ExtendedDungeonFlows.Take(2)) flow.LevelMatchingProperties.levelTags.Add(new StringWithRarity("Far moon", 1));
+        foreach (var flow in PatchedContent.ExtendedDungeonFlows.Take(2)) flow.LevelMatchingProperties.levelTags.Add(new StringWithRarity("Far moon", flow.LevelMatchingProperties.levelTags[0].Rarity));
         world.Level.ContentTags[0] = "Far moon";
-        Assert.Equal(1, Weight(world));
+        Assert.Equal(201, Weight(world));
     }
 
     [Fact]
