@@ -467,13 +467,13 @@ public sealed class Shader : Object {
 
 public class Material : Object {
     readonly Dictionary<string, object> properties = new();
-    readonly HashSet<string> keywords = new();
     public Material(Shader shader) { }
     public void SetColor(string property, Color value) { properties[property] = value; }
     public void SetFloat(string property, float value) { properties[property] = value; }
     public void SetTexture(string property, Texture value) { properties[property] = value; }
     public Texture GetTexture(string property) => properties.TryGetValue(property, out var value) ? value as Texture : null;
-    public void EnableKeyword(string keyword) { keywords.Add(keyword); }
+    // Shader keywords choose the renderer's variant, which the stand-in does not have.
+    public void EnableKeyword(string keyword) { }
 }
 
 public enum TextureFormat { RGBA32 = 4 }
@@ -489,10 +489,9 @@ public class Texture : Object {
 }
 
 public sealed class Texture2D : Texture {
-    Color32[] pixels;
-    public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear = false) { this.width = width; this.height = height; pixels = new Color32[width * height]; }
-    public void SetPixels32(Color32[] colors) { if (colors.Length != width * height) throw new ArgumentException("SetPixels32: wrong pixel count"); pixels = (Color32[])colors.Clone(); }
-    // Uploading to the graphics card is the renderer's part; the pixels stay as set.
+    public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear = false) { this.width = width; this.height = height; }
+    // The pixels are the renderer's business; only their count is checked.
+    public void SetPixels32(Color32[] colors) { if (colors.Length != width * height) throw new ArgumentException("SetPixels32: wrong pixel count"); }
     public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 }
 
@@ -571,8 +570,8 @@ public enum IndexFormat { UInt16, UInt32 }
 namespace UnityEngine.Rendering.HighDefinition {
 public enum LightUnit { Lumen, Candela, Lux, Nits, Ev100 }
 public sealed class HDAdditionalLightData : MonoBehaviour {
-    float intensity; LightUnit unit;
-    public void SetIntensity(float intensity, LightUnit unit) { this.intensity = intensity; this.unit = unit; }
+    // Light intensity is the renderer's business.
+    public void SetIntensity(float intensity, LightUnit unit) { }
 }
 }
 
