@@ -115,7 +115,7 @@ public sealed partial class Station : MonoBehaviour
             // Tilt 0 lays the ring flat in the horizontal plane, any other tilt stands it upright
             // in the x y plane.
             var obj = Box("Orbital fragment", W(x + Mathf.Cos(a) * radius, y + (tilt == 0 ? 0 : Mathf.Sin(a) * radius), z + (tilt == 0 ? Mathf.Sin(a) * radius : 0)), new Vector3(radius * .5f, .12f, .18f), material);
-            obj.transform.rotation = tilt == 0 ? Quaternion.Euler(0, -i * 30, 0) : Quaternion.Euler(0, 0, i * 30 + 90);
+            obj.transform.rotation = tilt == 0 ? Quaternion.Euler(0, -i * 30 - 90, 0) : Quaternion.Euler(0, 0, i * 30 + 90);
         }
     }
 
@@ -397,7 +397,7 @@ public sealed partial class Station : MonoBehaviour
         Label("COMPANY TRANSIT / TIME WITHHELD", W(wallX - .3f, 2.58f, frontZ), -90, .8f, Color.white);
 
         var noticeCenter = W(room.X + room.Width * .5f - .43f, 2.5f, room.Z - 6.5f);
-        var noticeRotation = Quaternion.Euler(0, -90, 0);
+        var noticeRotation = Quaternion.Euler(0, 90, 0);
         DBox(noticeCenter, new Vector3(1.65f, 1.25f, .16f), rust, -90);
         // Offsets are rotated by the notice rotation so that back along its local axis points out
         // of the wall, keeping the backing, pages and text layered in front of the board.

@@ -34,6 +34,19 @@ public class FloorTests {
     }
 
     [Fact]
+    public void EachRoomsNoticeBoardHangsItsPagesOnTheRoomSide() {
+        var station = new World().Land();
+        var paper = UnityEngine.Object.FindObjectsOfType<MeshRenderer>().Where(r => r.sharedMaterial.name == "P0 Aged paper")
+            .SelectMany(r => r.GetComponent<MeshFilter>().sharedMesh.vertices.Select(v => r.transform.position + v)).ToArray();
+        foreach (var room in new StationPlan(station.Seed).Rooms) {
+            var board = Station.Origin + new Vector3(room.X + room.Width * .5f - .43f, 2.5f, room.Z - 6.5f);
+            var pages = paper.Where(p => Math.Abs(p.x - board.x) < .3f && Math.Abs(p.y - board.y) < .6f && Math.Abs(p.z - board.z) < .8f).ToArray();
+            Assert.NotEmpty(pages);
+            Assert.All(pages, p => Assert.True(p.x < board.x));
+        }
+    }
+
+    [Fact]
     public void NothingIsBuiltOnAMoonWithoutScrapOrForAnotherInterior() {
         var world = new World().Registered();
         world.Round.dungeonGenerator.Generator.DungeonFlow = InteriorRegistration.Interior.DungeonFlow;
