@@ -149,8 +149,8 @@ public sealed partial class Station : MonoBehaviour
                     DBox(W(x, 2.1f, z - 1.07f), new(1.7f, .16f, .035f), hazard);
                     break;
                 case 17: case 14: // bell chimes and number cards
-                    // The number of rungs comes from ServiceChime, spaced 0.35 apart from x - 1.6.
-                    for (int rung = 0; rung < ServiceChime; rung++)
+                    // Ten rungs, spaced 0.35 apart from x - 1.6.
+                    for (int rung = 0; rung < 10; rung++)
                         Rod(W(x - 1.6f + rung * .35f, .99f, z - .94f), W(x - 1.6f + rung * .35f, .99f, z + .94f), .09f, rust);
                     for (int hanger = -1; hanger <= 1; hanger++)
                     {
@@ -159,9 +159,8 @@ public sealed partial class Station : MonoBehaviour
                         Rod(W(x + hanger - .16f, 1.52f, z), W(x + hanger + .16f, 1.52f, z), .045f, dark);
                     }
                     break;
-                // PassageClose is a constant used as a case label, so it must not equal any other
-                // label in this switch. Kind 3 also gets an extra round item below.
-                case 3: case 1: case PassageClose: case 15: case 19: // map/timetable tables
+                // Kind 3 also gets an extra round item below.
+                case 3: case 1: case 12: case 15: case 19: // map/timetable tables
                     for (int leg = -1; leg <= 1; leg += 2)
                         DBox(W(x + leg * 1.65f, .88f, z), new(.1f, .17f, 2f), brass);
                     DBox(W(x - 1.05f, 1.115f, z - .6f), new(.5f, .025f, .6f), paper, 12);
@@ -327,9 +326,8 @@ public sealed partial class Station : MonoBehaviour
                     Pedestal(x + side * 5, z - 3.5f, "UNLISTED COORDINATES", teal);
                     Frame("Map easel", x + side * 5, 2.6f, z + 3.5f, 3, 3, white);
                 }
-                // Stars are spaced π/6 apart (30 degrees) on a radius-6 circle. Their count comes
-                // from PassageClose, so twelve or more would close the full circle.
-                for (int star = 0; star < PassageClose; star++)
+                // Twelve stars spaced π/6 apart (30 degrees) close a full radius-6 circle.
+                for (int star = 0; star < 12; star++)
                 {
                     var angle = star * Mathf.PI / 6f;
                     var rx = x + Mathf.Cos(angle) * 6f; var rz = z + Mathf.Sin(angle) * 6f;

@@ -43,7 +43,7 @@ namespace PlatformZero {
             // from the plate centre.
             for(int a = -1; a <= 1; a += 2) for(int b = -1; b <= 1; b += 2) DBox(W(px+a*.47f,.057f,pz+b*.57f), new Vector3(.055f,.018f,.055f), brass, 0);
             DBox(W(px,.059f,pz), new Vector3(.3f,.016f,.08f), dark, 0);
-            for(int k = 0; k < 5; k++) DBox(W(r.X + (k%2==0?-.24f:.24f),.045f,r.Z-2-k*.55f), new Vector3(.13f,.014f,.3f), dark, r.Variant*4-PassageClose);
+            for(int k = 0; k < 5; k++) DBox(W(r.X + (k%2==0?-.24f:.24f),.045f,r.Z-2-k*.55f), new Vector3(.13f,.014f,.3f), dark, r.Variant*4-12);
         }
 
         private readonly Dictionary<string, Mesh[]> authoredProps = new Dictionary<string, Mesh[]>();

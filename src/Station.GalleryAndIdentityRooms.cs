@@ -60,7 +60,7 @@ switch(r.Kind){case 56:
         for(int side=-1;side<=1;side+=2){RivetedVessel(x+side*5,z+3.5f,4.3f,red);InstrumentDesk(x+side*5,z-3.5f,"DRIVE RHYTHM / CREW: +1");Rod(W(x+side*5,4.6f,z+3.5f),W(x+side*2,6,z),.3f,rust);}
         break;
     case 59:
-        for(int side=-1;side<=1;side+=2){InstrumentDesk(x+side*5,z-3.5f,"EXPOSURE: BEFORE ARRIVAL");for(int frame=0;frame<3;frame++){float fx=x+side*5+(frame-1)*1.15f;DBox(W(fx,1.1f,z+3.5f),new Vector3(.95f,.24f,1.5f),enamel);DBox(W(fx,1.23f,z+3.5f),new Vector3(.8f,.018f,1.3f),dark);DBox(W(fx,1.25f,z+3.5f),new Vector3(.55f,.018f,.8f),paper,side*PassageClose);Rod(W(fx,1,z+4.1f),W(fx,2.7f,z+4.1f),.07f,rust);DBox(W(fx,2.65f,z+3.7f),new Vector3(.5f,.35f,.6f),dark);for(int neg=0;neg<3;neg++){float ny=3.4f+neg*1.2f;Frame("Suspended negative",fx,ny,z+3.5f,.8f,1,enamel);DBox(W(fx,ny,z+3.56f),new Vector3(.72f,.9f,.06f),dark);Rod(W(fx,ny-.25f,z+3.49f),W(fx,ny+.12f,z+3.49f),.22f,paper);Rod(W(fx,ny+.18f,z+3.49f),W(fx,ny+.33f,z+3.49f),.14f,paper);}Rod(W(fx,3,z+3.5f),W(fx,height-.3f,z+3.5f),.022f,brass);}}
+        for(int side=-1;side<=1;side+=2){InstrumentDesk(x+side*5,z-3.5f,"EXPOSURE: BEFORE ARRIVAL");for(int frame=0;frame<3;frame++){float fx=x+side*5+(frame-1)*1.15f;DBox(W(fx,1.1f,z+3.5f),new Vector3(.95f,.24f,1.5f),enamel);DBox(W(fx,1.23f,z+3.5f),new Vector3(.8f,.018f,1.3f),dark);DBox(W(fx,1.25f,z+3.5f),new Vector3(.55f,.018f,.8f),paper,side*12);Rod(W(fx,1,z+4.1f),W(fx,2.7f,z+4.1f),.07f,rust);DBox(W(fx,2.65f,z+3.7f),new Vector3(.5f,.35f,.6f),dark);for(int neg=0;neg<3;neg++){float ny=3.4f+neg*1.2f;Frame("Suspended negative",fx,ny,z+3.5f,.8f,1,enamel);DBox(W(fx,ny,z+3.56f),new Vector3(.72f,.9f,.06f),dark);Rod(W(fx,ny-.25f,z+3.49f),W(fx,ny+.12f,z+3.49f),.22f,paper);Rod(W(fx,ny+.18f,z+3.49f),W(fx,ny+.33f,z+3.49f),.14f,paper);}Rod(W(fx,3,z+3.5f),W(fx,height-.3f,z+3.5f),.022f,brass);}}
         break;
     case 60:
         // The 25 steps each advance 0.23 radians, about 5.75 radians in total, just short of a
@@ -78,10 +78,9 @@ switch(r.Kind){case 56:
         Sculpture("Unpayable principal",PrimitiveType.Sphere,W(x,5.5f,z),Vector3.one*1.6f,amber);
         break;
     case 62:
-        // The reserve number is ServiceChime plus the sum of side and drawerSet, each of which is
-        // -1 or 1. The four drawers therefore read ServiceChime-2, ServiceChime twice, and
-        // ServiceChime+2.
-        for(int side=-1;side<=1;side+=2)for(int drawerSet=-1;drawerSet<=1;drawerSet+=2){float drawerX=x+side*5,drawerZ=z+drawerSet*3.5f;DBox(W(drawerX,2.4f,drawerZ),new Vector3(2.4f,4.5f,1.6f),enamel);Frame("Sleeper pressure hatch",drawerX,2.4f,drawerZ-.87f,2.1f,4.1f,rust);DBox(W(drawerX,2.4f,drawerZ-.84f),new Vector3(1.8f,3.8f,.12f),dark);DBox(W(drawerX,2.2f,drawerZ-.94f),new Vector3(.85f,2.1f,.08f),fabric);Sculpture("Reserve passenger silhouette",PrimitiveType.Capsule,W(drawerX,2.75f,drawerZ-1),new Vector3(.42f,.7f,.12f),dark);for(int rung=0;rung<7;rung++)for(int handle=-1;handle<=1;handle+=2)DBox(W(drawerX+handle*.98f,.7f+rung*.54f,drawerZ-.99f),Vector3.one*.09f,brass);Dial(drawerX+.7f,3.7f,drawerZ-.96f,.18f);Rod(W(drawerX+1.3f,.4f,drawerZ),W(drawerX+1.3f,4.6f,drawerZ),.16f,rust);Label(string.Concat("RESERVE ",ServiceChime+drawerSet+side)+" / ASLEEP SINCE 1977",W(drawerX,4.9f,drawerZ-.85f),0,1.2f,Color.white);}
+        // The reserve number is 10 plus the sum of side and drawerSet, each of which is -1 or 1.
+        // The four drawers therefore read 8, 10 twice, and 12.
+        for(int side=-1;side<=1;side+=2)for(int drawerSet=-1;drawerSet<=1;drawerSet+=2){float drawerX=x+side*5,drawerZ=z+drawerSet*3.5f;DBox(W(drawerX,2.4f,drawerZ),new Vector3(2.4f,4.5f,1.6f),enamel);Frame("Sleeper pressure hatch",drawerX,2.4f,drawerZ-.87f,2.1f,4.1f,rust);DBox(W(drawerX,2.4f,drawerZ-.84f),new Vector3(1.8f,3.8f,.12f),dark);DBox(W(drawerX,2.2f,drawerZ-.94f),new Vector3(.85f,2.1f,.08f),fabric);Sculpture("Reserve passenger silhouette",PrimitiveType.Capsule,W(drawerX,2.75f,drawerZ-1),new Vector3(.42f,.7f,.12f),dark);for(int rung=0;rung<7;rung++)for(int handle=-1;handle<=1;handle+=2)DBox(W(drawerX+handle*.98f,.7f+rung*.54f,drawerZ-.99f),Vector3.one*.09f,brass);Dial(drawerX+.7f,3.7f,drawerZ-.96f,.18f);Rod(W(drawerX+1.3f,.4f,drawerZ),W(drawerX+1.3f,4.6f,drawerZ),.16f,rust);Label(string.Concat("RESERVE ",10+drawerSet+side)+" / ASLEEP SINCE 1977",W(drawerX,4.9f,drawerZ-.85f),0,1.2f,Color.white);}
         break;
     case 63:
         // Form numbers run 01 to 03 on the side at -1 and 05 to 07 on the side at +1, because

@@ -107,10 +107,10 @@ public sealed partial class Station : MonoBehaviour
 
     private void Ring(float x, float y, float z, float radius, Material material, int tilt = 0)
     {
-        for (int i = 0; i < PassageClose; i++)
+        for (int i = 0; i < 12; i++)
         {
-            // Each step is 30 degrees, so twelve fragments would close a full circle; the count is
-            // PassageClose and the rotation below uses the same 30 degree step.
+            // Each step is 30 degrees, so the twelve fragments close a full circle; the rotation
+            // below uses the same 30 degree step.
             float a = i * Mathf.PI / 6;
             // Tilt 0 lays the ring flat in the horizontal plane, any other tilt stands it upright
             // in the x y plane.
@@ -202,9 +202,9 @@ public sealed partial class Station : MonoBehaviour
                 for (int side = -1; side <= 1; side += 2) for (int i = 0; i < 3; i++)
                 {
                     var trunk = Box("Scarlet trunk", W(x + side * (4 + i * 1.3f), 3f, z + side * 4), new Vector3(.45f, 6f, .45f), rust);
-                    // Trunks are tilted by PassageClose degrees, mirrored per side, and fanned by
-                    // 8 degrees for each trunk.
-                    trunk.transform.rotation = Quaternion.Euler(side * PassageClose, 0, i * 8);
+                    // Trunks are tilted by 12 degrees, mirrored per side, and fanned by 8 degrees
+                    // for each trunk.
+                    trunk.transform.rotation = Quaternion.Euler(side * 12, 0, i * 8);
                     Sculpture("Impossible canopy", PrimitiveType.Sphere, W(x + side * (4 + i * 1.3f), 6f, z + side * 4), new Vector3(2.5f, 1f, 2.5f), red);
                 }
                 break;

@@ -44,7 +44,7 @@ public sealed partial class Station : MonoBehaviour {
    ambience.outputAudioMixerGroup=SoundManager.Instance.musicSource.outputAudioMixerGroup;
   // Starts silent and playing; UpdateAmbience fades the volume in, so the clip never starts
   // abruptly.
-  ambience.volume=0; ambience.priority=ReturnBell; ambience.Play();
+  ambience.volume=0; ambience.priority=200; ambience.Play();
  }
 
  void UpdateAmbience() {
