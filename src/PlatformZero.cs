@@ -48,7 +48,7 @@ public sealed class Plugin : BaseUnityPlugin {
         Logger.LogInfo("P0 DIAGNOSTIC installed Harmony patches=" + owned +
             "; enabled=" + enabled + "; active=" + gameObject.activeInHierarchy);
         SceneManager.sceneLoaded += AttachRuntime;
-        Logger.LogInfo("Platform Zero 0.11.0: 40-48 rooms, surreal chambers, registered interior selection and abundant normal-value scrap near 5000 credits. All players need this version.");
+        Logger.LogInfo("Platform Zero " + Version + ": 40-48 rooms, surreal chambers, registered interior selection and abundant normal-value scrap near 5000 credits. All players need this version.");
     }
 
     private static void AttachRuntime(Scene scene, LoadSceneMode mode) {
@@ -375,7 +375,7 @@ internal sealed class ReturnServiceState {
     internal const int Duration = 60;
     internal const int RechargeDelay = 90;
     internal const int MaximumCharges = 3;
-    internal int Charges = 3;
+    internal int Charges = MaximumCharges;
     internal double Expires = 0;
     internal double ReadyAt = 0;
     internal int ActiveRoom = -1;
@@ -417,7 +417,7 @@ internal static class Soundscape {
         for (int i = 0; i < count; i++) {
             double time = i / (double)SampleRate;
             // A 3-second linear fade at both ends makes the 48-second loop seam silent.
-            double loop = Math.Min(1, Math.Min(time / 3, (48 - time) / 3));
+            double loop = Math.Min(1, Math.Min(time / 3, (Seconds - time) / 3));
             double swell = 0.65 + 0.35 * Math.Sin(time * Math.PI / 12);
             double drone = 0.14 * Math.Sin(time * 55 * Math.PI * 2) +
                 0.075 * Math.Sin(time * 55.31 * Math.PI * 2) + 0.035 * Math.Sin(time * 82.41 * Math.PI * 2);

@@ -220,8 +220,7 @@ namespace PlatformZero
 
         void ApplyService(int kind,int room)
         {
-            // Kind 9 stops the service.
-            if (kind == 9) { returnService.Stop(); ClearServiceRoute(); UpdateCallboxLabels(); return; }
+            if (kind == ServiceStop) { returnService.Stop(); ClearServiceRoute(); UpdateCallboxLabels(); return; }
             if (room < 0 || room >= plan.Rooms.Length) return;
             if (kind == ServiceChime)
             { var r=plan.Rooms[room]; var at=W(r.X,2,r.Z); Sound(chime,at,.5f); if(RoundManager.Instance!=null)RoundManager.Instance.PlayAudibleNoise(at,22,.65f); return; }
@@ -244,7 +243,7 @@ namespace PlatformZero
         {
             double now=ServiceTime; bool authority=NetworkManager.Singleton!=null&&NetworkManager.Singleton.IsServer;
             // The server ends the service on expiry or when the round is not in the station phase.
-            if(authority && returnService.ActiveRoom>=0 && (returnService.Expired(now)||StartOfRound.Instance==null||StartOfRound.Instance.inShipPhase||StartOfRound.Instance.shipIsLeaving))Plugin.Instance.Broadcast(9,0,0);
+            if(authority && returnService.ActiveRoom>=0 && (returnService.Expired(now)||StartOfRound.Instance==null||StartOfRound.Instance.inShipPhase||StartOfRound.Instance.shipIsLeaving))Plugin.Instance.Broadcast(ServiceStop,0,0);
             if(now>=nextServiceLabel){nextServiceLabel=now+1;UpdateCallboxLabels();}
             if(!authority||returnService.ActiveRoom<0||now<nextServiceChime)return;
             // Every 8 s a chime sounds in the next room of the route, cycling back to the start.

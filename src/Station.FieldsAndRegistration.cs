@@ -145,9 +145,9 @@ namespace PlatformZero {
     [HarmonyLib.HarmonyPatch(typeof(StartOfRound), "Start")]
     internal static class RegisterAtLobbyStart {
         /// <summary>
-        /// Priority 800 makes this prefix run ahead of Start prefixes with lower priority.
+        /// Priority First makes this prefix run ahead of Start prefixes with lower priority.
         /// </summary>
-        [HarmonyLib.HarmonyPriority(800)]
+        [HarmonyLib.HarmonyPriority(HarmonyLib.Priority.First)]
         static void Prefix() { ++InteriorRegistration.StartupCalls; Plugin.Log.LogInfo("P0 DIAGNOSTIC StartOfRound.Start hook entered."); InteriorRegistration.EnsureRegistered(); }
     }
 

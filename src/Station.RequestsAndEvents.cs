@@ -110,11 +110,11 @@ public sealed partial class Station : MonoBehaviour
         // The return bell can be rung only in the last 7 seconds of a hold: with the hold at 13.4
         // that is about 6.4 seconds after the request. Any other request from a player still held
         // is dropped.
-        if (id == ReturnBell) { if (detained.TryGetValue(sender, out float hold) && Time.time >= hold - 7f) { detained.Remove(sender); Plugin.Instance.Broadcast(5, 0, sender); } return; } if (detained.TryGetValue(sender, out float until) && Time.time < until) return;
+        if (id == ReturnBell) { if (detained.TryGetValue(sender, out float hold) && Time.time >= hold - 7f) { detained.Remove(sender); Plugin.Instance.Broadcast(Return, 0, sender); } return; } if (detained.TryGetValue(sender, out float until) && Time.time < until) return;
         if (id >= PassageDoorBase) { RequestPassageDoor(id, sender); return; }
         // The id ranges are checked from the highest base down, so passage doors and callboxes are
         // caught before the ticket range and the room range below.
-        if (id >= CallboxBase && id < CallboxBase + plan.Rooms.Length) { if (returnService.CanStart(ServiceTime)) Plugin.Instance.Broadcast(8, id - CallboxBase, sender); return; }
+        if (id >= CallboxBase && id < CallboxBase + plan.Rooms.Length) { if (returnService.CanStart(ServiceTime)) Plugin.Instance.Broadcast(ServiceStart, id - CallboxBase, sender); return; }
         if (cooldowns.TryGetValue(id, out float cooled) && Time.time < cooled) return;
         if (id >= 100 && id <= 102)
         {
@@ -129,13 +129,13 @@ public sealed partial class Station : MonoBehaviour
             // covers the 1.4-second approach plus the 12-second inspection.
             cooldowns[id] = Time.time + 18;
             detained[sender] = Time.time + 13.4f;
-            Plugin.Instance.Broadcast(1, id, sender);
+            Plugin.Instance.Broadcast(InspectionStart, id, sender);
         }
     }
 
     /// <summary>
     /// Runs on every client for each broadcast event. Kind codes: 1 inspection, 2 ticket, 3
-    /// blackout, 4 train, 5 release, 7 attendant, 8/9 and ServiceChime service, plus the passage
+    /// blackout, 4 train, 5 release, 7 attendant, 8, 9 and 10 service, plus the passage
     /// kinds.
     /// </summary>
     internal void Apply(int kind, int id, ulong player)
@@ -143,10 +143,10 @@ public sealed partial class Station : MonoBehaviour
         if (!ready) return;
         Plugin.Log.LogDebug("Station event applied: kind=" + kind + "; id=" + id + "; player=" + player);
         if (kind == PassageOpen || kind == PassageClose) { ApplyPassageDoor(kind, id); return; }
-        if (kind == 8 || kind == 9 || kind == ServiceChime) { ApplyService(kind, id); return; }
+        if (kind == ServiceStart || kind == ServiceStop || kind == ServiceChime) { ApplyService(kind, id); return; }
         // Clients set the cooldown too, so local labels agree with the server's timer.
-        if (kind == 1 && inspectionControls.ContainsKey(id)) { inspectionReadyAt[id] = Time.time + 18f; cooldowns[id] = Time.time + 18; StartCoroutine(Inspection(id, player)); return; }
-        if (kind == 2 && id >= 100 && id <= 102)
+        if (kind == InspectionStart && inspectionControls.ContainsKey(id)) { inspectionReadyAt[id] = Time.time + 18f; cooldowns[id] = Time.time + 18; StartCoroutine(Inspection(id, player)); return; }
+        if (kind == Ticket && id >= 100 && id <= 102)
         {
             // HashSet.Add returns false for a duplicate, which keeps the three-ticket completion
             // from firing more than once.
@@ -163,8 +163,8 @@ public sealed partial class Station : MonoBehaviour
                 if (Local() != null && InStation(Local())) HUDManager.Instance.DisplayTip("Transit authority", "All three tickets punched. Your commute has been expensed.", false, false, "P0");
             }
         }
-        else if (kind == 3 && id >= 0) { blackoutUntil = Time.time + 9; boardUntil = Time.time + 10; Sound(breath, W(plan.Rooms[id % plan.Rooms.Length].X, 2, plan.Rooms[id % plan.Rooms.Length].Z), .5f); board.text = "SIGNAL LOST\nREMAIN WITH YOUR ORIGINAL CREW"; }
-        else if (kind == 4 && id >= 0)
+        else if (kind == Blackout && id >= 0) { blackoutUntil = Time.time + 9; boardUntil = Time.time + 10; Sound(breath, W(plan.Rooms[id % plan.Rooms.Length].X, 2, plan.Rooms[id % plan.Rooms.Length].Z), .5f); board.text = "SIGNAL LOST\nREMAIN WITH YOUR ORIGINAL CREW"; }
+        else if (kind == Train && id >= 0)
         {
             // The modulo keeps an id from another client's plan size inside the range of links.
             var l = plan.Links[id % plan.Links.Count];
@@ -174,12 +174,12 @@ public sealed partial class Station : MonoBehaviour
             trainStarted = Time.time; boardUntil = Time.time + 8; train.SetActive(true); Sound(rumble, (trainFrom + trainTo) / 2 + Vector3.up, .6f);
             board.text = "00:00 / SERVICE ARRIVING\nDO NOT MAKE EYE CONTACT";
         }
-        else if (kind == 7 && id >= 0 && id < plan.Rooms.Length)
+        else if (kind == Watcher && id >= 0 && id < plan.Rooms.Length)
         {
             var r = plan.Rooms[id]; var c = Conductor(W(r.X, 0, r.Z), Quaternion.Euler(0, r.Variant * 90f, 0)); Sound(chime, c.transform.position, .35f); Destroy(c, 6);
             board.text = "PASSENGER COUNT DOES NOT MATCH\nDO NOT FOLLOW THE ATTENDANT"; boardUntil = Time.time + 8;
         }
-        else if (kind == 5 && Local() != null && Local().actualClientId == player) Release();
+        else if (kind == Return && Local() != null && Local().actualClientId == player) Release();
     }
 
     private IEnumerator Inspection(int id, ulong player)
@@ -250,8 +250,8 @@ public sealed partial class Station : MonoBehaviour
         if (NetworkManager.Singleton == null || !NetworkManager.Singleton.IsServer || Time.time < nextEvent || StartOfRound.Instance == null || StartOfRound.Instance.inShipPhase || StartOfRound.Instance.shipIsLeaving) return;
         if (!StartOfRound.Instance.allPlayerScripts.Any(x => x != null && x.isPlayerControlled && !x.isPlayerDead && InStation(x))) { nextEvent = Time.time + 5; return; }
         // Excludes the previous kind so the same event never fires twice in a row.
-        int[] kinds = { 4, 3, 7 }; var pool = kinds.Where(e => e != lastEvent).ToArray(); lastEvent = pool[events.Next(pool.Length)];
-        Plugin.Instance.Broadcast(lastEvent, events.Next(lastEvent == 4 ? plan.Links.Count : plan.Rooms.Length), 0);
+        int[] kinds = { Train, Blackout, Watcher }; var pool = kinds.Where(e => e != lastEvent).ToArray(); lastEvent = pool[events.Next(pool.Length)];
+        Plugin.Instance.Broadcast(lastEvent, events.Next(lastEvent == Train ? plan.Links.Count : plan.Rooms.Length), 0);
         // The next event comes 65 to 99 seconds later, since Next(35) returns 0..34.
         nextEvent = Time.time + 65 + events.Next(35);
     }

@@ -34,9 +34,8 @@ public sealed partial class Station : MonoBehaviour {
  bool localDetained; Vector3 localReturn; float localRelease;
 
  void BuildAmbience() {
-  // 1058400 samples at 22050 Hz mono is 48 seconds, and Soundscape.Create must return that many
-  // samples for SetData to fill the clip.
-  var clip=AudioClip.Create("Platform Zero - After the last service",1058400,1,22050,false);
+  // Soundscape.Create must return SampleRate*Seconds mono samples for SetData to fill the clip.
+  var clip=AudioClip.Create("Platform Zero - After the last service",Soundscape.SampleRate*Soundscape.Seconds,1,Soundscape.SampleRate,false);
   clip.SetData(Soundscape.Create(),0); clips.Add(clip);
   var obj=new GameObject("Station ambient soundtrack"); obj.transform.SetParent(transform,false);
   ambience=obj.AddComponent<AudioSource>(); ambience.clip=clip; ambience.loop=true; ambience.playOnAwake=false; ambience.spatialBlend=0;
