@@ -47,8 +47,7 @@ public sealed partial class Station : MonoBehaviour
             Move(scrap.transform, loot[i++ % loot.Count]);
             bool oldCopy = scrap.spawnedItemsCopyPosition;
             Transform oldParent = scrap.spawnWithParent;
-            var saved = scrap;
-            restores.Add(() => { if (saved != null) { saved.spawnedItemsCopyPosition = oldCopy; saved.spawnWithParent = oldParent; } });
+            restores.Add(() => { if (scrap != null) { scrap.spawnedItemsCopyPosition = oldCopy; scrap.spawnWithParent = oldParent; } });
             // Copy-position is forced on and the parent cleared so items appear at the moved
             // marker rather than at the spawn's old parent. The previous values were saved first
             // so Restore can put them back.
@@ -158,8 +157,8 @@ public sealed partial class Station : MonoBehaviour
             {
                 board.text = "SERVICE RESTORED\nNEXT STOP: 71-GORDION\nTHANK YOU, GREAT ASSET.";
                 // First throws if no room has Ticket == 2.
-                var red = plan.Rooms.First(r => r.Ticket == 2);
-                Label("THE COMPANY DOES NOT REIMBURSE\nTRAVEL BETWEEN PLANES OF EXISTENCE.", W(red.X, 3, red.Z + red.Depth / 2 - .32f), 0, 2.8f, Color.cyan);
+                var thirdTicketRoom = plan.Rooms.First(r => r.Ticket == 2);
+                Label("THE COMPANY DOES NOT REIMBURSE\nTRAVEL BETWEEN PLANES OF EXISTENCE.", W(thirdTicketRoom.X, 3, thirdTicketRoom.Z + thirdTicketRoom.Depth / 2 - .32f), 0, 2.8f, Color.cyan);
                 if (Local() != null && InStation(Local())) HUDManager.Instance.DisplayTip("Transit authority", "All three tickets punched. Your commute has been expensed.", false, false, "P0");
             }
         }
@@ -240,8 +239,8 @@ public sealed partial class Station : MonoBehaviour
         UpdateDecorations();
         UpdateAmbience();
         UpdateReturnService(); UpdatePassageDoors(); UpdateInspectionLabels();
-        bool out_ = Time.time < blackoutUntil;
-        foreach (var l in lights) if (l != null) l.enabled = !out_;
+        bool blackedOut = Time.time < blackoutUntil;
+        foreach (var l in lights) if (l != null) l.enabled = !blackedOut;
         if (boardUntil > 0 && Time.time >= boardUntil) { boardUntil = 0; board.text = tickets.Count == 3 ? "SERVICE RESTORED\nNEXT STOP: 71-GORDION\nTHANK YOU, GREAT ASSET." : "PLATFORM 0\nLAST SERVICE   00:00\nDESTINATION: HOME"; }
         // A train crosses its link in 4 seconds and then hides.
         if (train.activeSelf) { float f = Time.time - trainStarted; train.transform.position = Vector3.Lerp(trainFrom, trainTo, f / 4); if (f > 4) train.SetActive(false); }
@@ -324,7 +323,7 @@ public sealed partial class Station : MonoBehaviour
         }
         float wx = r.X - r.Width * .5f + .65f, wz = r.Z - 3;
         DBox(W(wx, 3.8f, wz), new Vector3(.28f, .6f, .7f), dark, 0);
-        for (int bar = 0; bar < 3; bar++) { float z = wz - .23f + bar * .23f; Rod(W(wx, 4.08f, z), W(wx, 4.3f, z), .1f, tile); var q = W(wx, 4.3f, z); for (int eye = 1; eye <= 6; eye++) { float f = eye / 6f; var next = W(wx + 1.8f * f, 4.3f - Mathf.Sin(f * Mathf.PI) * .28f, z + 2.5f * f); Rod(q, next, .027f, dark); q = next; } }
+        for (int bar = 0; bar < 3; bar++) { float z = wz - .23f + bar * .23f; Rod(W(wx, 4.08f, z), W(wx, 4.3f, z), .1f, tile); var point = W(wx, 4.3f, z); for (int segment = 1; segment <= 6; segment++) { float f = segment / 6f; var next = W(wx + 1.8f * f, 4.3f - Mathf.Sin(f * Mathf.PI) * .28f, z + 2.5f * f); Rod(point, next, .027f, dark); point = next; } }
     }
 
     private void MaintenanceDetails(StationPlan.Room r, int index, System.Random random)

@@ -26,19 +26,19 @@ namespace PlatformZero {
 
     void BuildPassages(){
       int n=0;
-      foreach(var b in plan.Links){
+      foreach(var link in plan.Links){
         // Linked rooms share either Z (side by side in X) or X. The passage runs from the near
         // edge of the lower room to the near edge of the higher one.
-        var a=plan.Rooms[b.A];var c=plan.Rooms[b.B];bool horizontal=a.Z==c.Z;var west=horizontal?(a.X<c.X?a:c):(a.Z<c.Z?a:c);var east=west==a?c:a;
+        var a=plan.Rooms[link.A];var b=plan.Rooms[link.B];bool horizontal=a.Z==b.Z;var lower=horizontal?(a.X<b.X?a:b):(a.Z<b.Z?a:b);var higher=lower==a?b:a;
         // For rooms at X=0 width 20 and X=30 width 20, the passage spans 10 to 20, so len 10 and
         // centre 15.
-        float start=horizontal?west.X+west.Width/2:west.Z+west.Depth/2;float end=horizontal?east.X-east.Width/2:east.Z-east.Depth/2;float center=(start+end)/2;float len=end-start;float x=horizontal?center:a.X;float z=horizontal?a.Z:center;
-        Box("Connecting passage floor",W(x,-.3f,z),new Vector3(horizontal?len:b.Width,.6f,horizontal?b.Width:len),concrete,true);Box("Connecting passage ceiling",W(x,4.7f,z),new Vector3(horizontal?len:b.Width,.4f,horizontal?b.Width:len),concrete,true);
-        for(int side=-1;side<=1;side+=2)Box("Passage wall",W(x+(horizontal?0:side*b.Width/2),2.3f,z+(horizontal?side*b.Width/2:0)),new Vector3(horizontal?len:.4f,4.6f,horizontal?.4f:len),tile,true);
-        Box("Route stripe",W(x,.025f,z),new Vector3(horizontal?len:.12f,.02f,horizontal?.12f:len),amber,false);Lamp(W(x,4.2f,z),b.Style==2?new Color(1,.18f,.12f):new Color(1,.65f,.3f),true);DecoratePassage(x,z,len,horizontal,b);DetailPassage(x,z,len,horizontal,b);
+        float start=horizontal?lower.X+lower.Width/2:lower.Z+lower.Depth/2;float end=horizontal?higher.X-higher.Width/2:higher.Z-higher.Depth/2;float center=(start+end)/2;float len=end-start;float x=horizontal?center:a.X;float z=horizontal?a.Z:center;
+        Box("Connecting passage floor",W(x,-.3f,z),new Vector3(horizontal?len:link.Width,.6f,horizontal?link.Width:len),concrete,true);Box("Connecting passage ceiling",W(x,4.7f,z),new Vector3(horizontal?len:link.Width,.4f,horizontal?link.Width:len),concrete,true);
+        for(int side=-1;side<=1;side+=2)Box("Passage wall",W(x+(horizontal?0:side*link.Width/2),2.3f,z+(horizontal?side*link.Width/2:0)),new Vector3(horizontal?len:.4f,4.6f,horizontal?.4f:len),tile,true);
+        Box("Route stripe",W(x,.025f,z),new Vector3(horizontal?len:.12f,.02f,horizontal?.12f:len),amber,false);Lamp(W(x,4.2f,z),link.Style==2?new Color(1,.18f,.12f):new Color(1,.65f,.3f),true);DecoratePassage(x,z,len,horizontal,link);DetailPassage(x,z,len,horizontal,link);
         // n is compared before it is incremented, so passages 0, 3, 6… get a sign, numbered 01,
         // 04, 07….
-        if(n++%3==0)IdentitySign(W(x+(horizontal?0:-b.Width/2+.28f),2.7f,z+(horizontal?b.Width/2-.28f:0)),horizontal?0:-90,4.5f,false,"COMPANY TRANSIT / SECTOR "+n.ToString("00"));
+        if(n++%3==0)IdentitySign(W(x+(horizontal?0:-link.Width/2+.28f),2.7f,z+(horizontal?link.Width/2-.28f:0)),horizontal?0:-90,4.5f,false,"COMPANY TRANSIT / SECTOR "+n.ToString("00"));
       }
       EntranceIdentity();var entrance=plan.Rooms[0];Box("Departure board",W(entrance.X,3.7f,entrance.Z),new Vector3(8,1.3f,.25f),dark,false);
       board=Label("PLATFORM 0\nLAST SERVICE   00:00\nDESTINATION: HOME",W(entrance.X,3.7f,entrance.Z-.16f),0,3.6f,new Color(1,.65f,.2f));
@@ -130,23 +130,23 @@ namespace PlatformZero {
       // farthest-first by plan distance. Once every room has an exit, the next wall side is used.
       var orderedRooms=new[]{0}.Concat(Enumerable.Range(1,plan.Rooms.Length-1).OrderByDescending(i=>plan.Distances[i])).ToArray();
       for(int n=0;n<exits.Length;n++){
-        var captured=exits[n];bool main=captured.entranceId==0;var room=plan.Rooms[orderedRooms[n%orderedRooms.Length]];
+        var teleport=exits[n];bool main=teleport.entranceId==0;var room=plan.Rooms[orderedRooms[n%orderedRooms.Length]];
         // side is which lap over the room list this exit belongs to: 0 forward, 1 right, 2 back, 3
         // left. With 5 rooms, exit n=7 lands in orderedRooms[2] on side 1.
         int side=n/orderedRooms.Length;var normal=side==0?Vector3.forward:side==1?Vector3.right:side==2?Vector3.back:Vector3.left;var along=side%2==0?Vector3.right:Vector3.forward;
         // The trigger sits .35 inside the wall and the arrival point 1.8 inside, both shifted 5
         // along the wall. For a depth-18 room on side 0 that is 8.65 and 7.2 from the centre.
-        float length=side%2==0?room.Depth/2:room.Width/2;var center=W(room.X,0,room.Z);Vector3 sphere=center+normal*(length-.35f)+along*5+Vector3.up*1.5f,arrival=center+normal*(length-1.8f)+along*5+Vector3.up*.15f;
+        float length=side%2==0?room.Depth/2:room.Width/2;var center=W(room.X,0,room.Z);Vector3 triggerCenter=center+normal*(length-.35f)+along*5+Vector3.up*1.5f,arrival=center+normal*(length-1.8f)+along*5+Vector3.up*.15f;
         // The original rotation is recorded before it is overwritten, so the restore action can
         // put it back. The null checks cover teleports already destroyed by then.
-        exitArrivals.Add(arrival);Move(captured.entrancePoint,arrival);var old=captured.entrancePoint.rotation;restores.Add(()=>{if(captured!=null&&captured.entrancePoint!=null)captured.entrancePoint.rotation=old;});
+        exitArrivals.Add(arrival);Move(teleport.entrancePoint,arrival);var old=teleport.entrancePoint.rotation;restores.Add(()=>{if(teleport!=null&&teleport.entrancePoint!=null)teleport.entrancePoint.rotation=old;});
         // The arrival faces away from the wall, into the room.
-        captured.entrancePoint.rotation=Quaternion.LookRotation(-normal);
-        var trigger=Box("Genuine exit "+captured.entranceId,sphere,side%2==0?new Vector3(2.2f,3,.3f):new Vector3(.3f,3,2.2f),teal,true);
+        teleport.entrancePoint.rotation=Quaternion.LookRotation(-normal);
+        var trigger=Box("Genuine exit "+teleport.entranceId,triggerCenter,side%2==0?new Vector3(2.2f,3,.3f):new Vector3(.3f,3,2.2f),teal,true);
         // Only the local, living player acts on their own interaction, so remote clients don't
         // teleport them twice.
-        AddInteraction(trigger,"Leave station : [E]",p=>{if(p==Local()&&!p.isPlayerDead)captured.TeleportPlayer();});
-        var yaw=side==0?0:side==1?-90:side==2?180:90;Label(main?"SURFACE / MAIN EXIT\nVERIFIED COMPANY SEAL":"SURFACE / FIRE EXIT\nVERIFIED COMPANY SEAL",sphere-normal*.21f+Vector3.up*2.2f,yaw,2.2f,Color.cyan);
+        AddInteraction(trigger,"Leave station : [E]",p=>{if(p==Local()&&!p.isPlayerDead)teleport.TeleportPlayer();});
+        var yaw=side==0?0:side==1?-90:side==2?180:90;Label(main?"SURFACE / MAIN EXIT\nVERIFIED COMPANY SEAL":"SURFACE / FIRE EXIT\nVERIFIED COMPANY SEAL",triggerCenter-normal*.21f+Vector3.up*2.2f,yaw,2.2f,Color.cyan);
       }
     }
     /// <summary>

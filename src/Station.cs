@@ -142,10 +142,10 @@ public sealed partial class Station : MonoBehaviour {
  Mesh[] LoadProp(string name) {
   Mesh[] values;
   if(authoredProps.TryGetValue(name,out values)) return values;
-  using(Stream root=Assembly.GetExecutingAssembly().GetManifestResourceStream("PlatformZero.Art."+name+".p0mesh"))
+  using(Stream stream=Assembly.GetExecutingAssembly().GetManifestResourceStream("PlatformZero.Art."+name+".p0mesh"))
   {
-   if(root==null) throw new InvalidOperationException("Missing authored prop: "+name);
-   using(var reader=new BinaryReader(root))
+   if(stream==null) throw new InvalidOperationException("Missing authored prop: "+name);
+   using(var reader=new BinaryReader(stream))
    {
     // Prop files start with a magic number and a part count that must equal 5, one part per entry
     // in the material array used by AuthoredRoomProps (enamel, rust, dark, brass, paper).
@@ -169,7 +169,7 @@ public sealed partial class Station : MonoBehaviour {
       // Vertices are stored unshared, three per triangle, so the index buffer is just 0..count-1.
       triangles[i]=i;
      }
-     var mesh0=new Mesh();mesh0.name="P0 Blender "+name+" "+j;mesh0.vertices=vertices;mesh0.normals=normals;mesh0.uv=uvs;mesh0.triangles=triangles;mesh0.RecalculateBounds();values[j]=mesh0;detailMeshes.Add(mesh0);
+     var mesh=new Mesh();mesh.name="P0 Blender "+name+" "+j;mesh.vertices=vertices;mesh.normals=normals;mesh.uv=uvs;mesh.triangles=triangles;mesh.RecalculateBounds();values[j]=mesh;detailMeshes.Add(mesh);
     }
    }
   }
@@ -234,12 +234,12 @@ public sealed partial class Station : MonoBehaviour {
    // Mask channels follow HDRP order: metallic (set only for style 2), occlusion, detail mask,
    // smoothness.
    float gloss=style==2?.32f:style==1?.42f:.12f;rough[y*256+x]=new Color32((byte)(style==2?90:0),255,0,(byte)(gloss*255*(.7f+noise*.3f)));}
-  var normal=new Texture2D(256,256,TextureFormat.RGBA32,true);normal.name="P0 original surface "+style;normal.wrapMode=TextureWrapMode.Repeat;normal.filterMode=FilterMode.Trilinear;normal.anisoLevel=4;normal.SetPixels32(color);normal.Apply(true,true);
-  detailTextures.Add(normal);
+  var albedo=new Texture2D(256,256,TextureFormat.RGBA32,true);albedo.name="P0 original surface "+style;albedo.wrapMode=TextureWrapMode.Repeat;albedo.filterMode=FilterMode.Trilinear;albedo.anisoLevel=4;albedo.SetPixels32(color);albedo.Apply(true,true);
+  detailTextures.Add(albedo);
   // The mask texture is created linear, so its values are not gamma-corrected.
   var mask=new Texture2D(256,256,TextureFormat.RGBA32,true,true);mask.name="P0 roughness "+style;mask.wrapMode=TextureWrapMode.Repeat;mask.SetPixels32(rough);mask.Apply(true,true);
   detailTextures.Add(mask);
-  material.SetTexture("_BaseColorMap",normal);material.SetTexture("_MaskMap",mask);material.EnableKeyword("_MASKMAP");
+  material.SetTexture("_BaseColorMap",albedo);material.SetTexture("_MaskMap",mask);material.EnableKeyword("_MASKMAP");
   material.SetFloat("_SmoothnessRemapMin",.05f);material.SetFloat("_SmoothnessRemapMax",.55f);
  }
 
