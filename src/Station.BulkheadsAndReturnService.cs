@@ -47,14 +47,13 @@ namespace PlatformZero
                 var collider = panel.GetComponent<Collider>(); collider.enabled = false;
                 bulkheads.Add(id, new Bulkhead { Panel = panel.transform, Collider = collider, Center = center, Rotation = rotation, Width = width });
                 buttons.Add(id, center + Vector3.up * 1.4f);
-                int captured = id;
-                // The lambda captures the loop-local copy, so each panel requests its own id.
-                AddInteraction(panel, "Open / close bulkhead : [E]", (PlayerControllerB p) => { if (p == Local()) Plugin.Instance.Request(captured); });
+                // The lambda captures this iteration's id, so each panel requests its own id.
+                AddInteraction(panel, "Open / close bulkhead : [E]", (PlayerControllerB p) => { if (p == Local()) Plugin.Instance.Request(id); });
                 for (int side = -1; side <= 1; side += 2)
                 {
                     var rail = Box("Bulkhead guide rail", center + rotation * new Vector3(side * (width / 2f + 0.07f), 1.8f, 0), new Vector3(0.16f, 3.6f, 0.5f), rust); rail.transform.rotation = rotation;
                     var control = Box("Bulkhead control", center + rotation * new Vector3(width / 2f - 0.3f, 1.3f, side * 0.4f), new Vector3(0.38f, 0.65f, 0.18f), dark, false); control.AddComponent<BoxCollider>(); control.transform.rotation = rotation;
-                    AddInteraction(control, "Open / close bulkhead : [E]", (PlayerControllerB p) => { if (p == Local()) Plugin.Instance.Request(captured); });
+                    AddInteraction(control, "Open / close bulkhead : [E]", (PlayerControllerB p) => { if (p == Local()) Plugin.Instance.Request(id); });
                     DBox(control.transform.position + rotation * new Vector3(0, 0, side * 0.11f), new Vector3(.15f,.15f,.025f), white, alongX ? 90 : 0);
                     // The label shows the 1-based link ordinal n, not the id, so numbering still
                     // counts links that were skipped.

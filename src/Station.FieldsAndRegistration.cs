@@ -134,9 +134,9 @@ namespace PlatformZero {
         /// Each kind of roll mixes its own salt with the room index times a large odd constant, so
         /// rooms get unrelated streams; here 1 in 1000 rooms is a masterpiece.
         /// </summary>
-        internal static bool IsMasterpiece(int seed, int room) { return StationPlan.CreateRandom(seed, (uint)(0x41525400u ^ unchecked((uint)(room * -1640531527)))).Next(1000) == 0; }
+        internal static bool IsMasterpiece(int seed, int room) { return StationPlan.CreateRandom(seed, 0x41525400u ^ unchecked((uint)(room * -1640531527))).Next(1000) == 0; }
         internal static int Photograph(int seed, int room) {
-            System.Random random = StationPlan.CreateRandom(seed, (uint)(0x50484F00u ^ unchecked((uint)(room * -1640531527))));
+            System.Random random = StationPlan.CreateRandom(seed, 0x50484F00u ^ unchecked((uint)(room * -1640531527)));
             // About 55 of every 100 rooms get photograph 0 or 1; the rest get -1.
             return random.Next(100) < 55 ? random.Next(2) : -1;
         }

@@ -130,7 +130,7 @@ sealed class StationPlan {
     internal static Random CreateRandom(int seed,uint stream) {
         // The seed is mixed with a per-use stream constant, then masked to stay non-negative for
         // Random.
-        uint value=((uint)seed)^stream;                 value^=value>>16;value*=0x7feb352du;value^=value>>15;
+        uint value=(uint)seed^stream;value^=value>>16;value*=0x7feb352du;value^=value>>15;
         value*=0x846ca68bu;value^=value>>16;return new Random((int)(value&0x7fffffff));
     }
     /// <summary>
