@@ -344,9 +344,7 @@ internal static class LootBudget {
         return double.IsNaN(value) || double.IsInfinity(value) || value < 1 ? 50 : value;
     }
 }
-} // namespace PlatformZero
 
-namespace PlatformZero {
 internal static class Protocol {
     public static byte[] Request(int seed, int id) {
         using (var stream = new MemoryStream()) using (var writer = new BinaryWriter(stream))
