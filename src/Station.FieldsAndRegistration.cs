@@ -206,8 +206,7 @@ namespace PlatformZero {
                 // existing entry keeps its index, and a new one takes the next free index at the
                 // end.
                 int id = System.Array.FindIndex(round.dungeonFlowTypes, t => t != null && t.dungeonFlow == Interior.DungeonFlow);
-                bool appended = id < 0;
-                if (appended) {
+                if (id < 0) {
                     id = round.dungeonFlowTypes.Length;
                     var indoor = new IndoorMapType(Interior.DungeonFlow, Interior.MapTileSize, Interior.FirstTimeDungeonAudio) {
                         restrictBounds = Interior.RestrictBounds, cullingTileDepth = Interior.CullingTileDepth
